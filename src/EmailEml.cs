@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Gartetix.GartetixX.Data;
 using Gartetix.GartetixX.Log;
 using System.Net.Mail;
+using MailAddress = System.Net.Mail.MailAddress;
 using System.IO;
 using System.Net.Mime;
 using System.Linq;

@@ -158,7 +158,7 @@ namespace Gartetix.GartetixX.EmailX
         lDocumentIds =
           "SELECT * FROM ReportItemDocuments LEFT JOIN BinaryDocuments ON ReportItemDocuments.BinaryDocumentID = BinaryDocuments.BinaryDocumentID" +
           " LEFT JOIN ReportItems ON ReportItemDocuments.ReportItemID = ReportItems.ReportItemID WHERE ReportID = " + lReport.ReportID +
-          "and ReportItemDocuments.isdeleted = 0 and ReportItemCommentID is null";
+          " and ReportItemDocuments.isdeleted = 0 and ReportItemCommentID is null";
         ReportItemDocumentsList = new List<ReportItemDocument>(aContext.Database.SqlQuery<ReportItemDocument>(lDocumentIds));
         foreach (ReportItemDocument lDocument in ReportItemDocumentsList)
         {
@@ -181,7 +181,7 @@ namespace Gartetix.GartetixX.EmailX
         lDocumentIds =
           "SELECT * FROM ReportItemDocuments LEFT JOIN BinaryDocuments ON ReportItemDocuments.BinaryDocumentID = BinaryDocuments.BinaryDocumentID" +
           " LEFT JOIN ReportItems ON ReportItemDocuments.ReportItemID = ReportItems.ReportItemID LEFT JOIN Reports ON Reports.ReportID = ReportItems.ReportID " +
-          "WHERE ReportCollectionID =" + lReport.ReportCollectionID + "AND ReportCode <= CAST(@p0 AS float) " +
+          "WHERE ReportCollectionID =" + lReport.ReportCollectionID + " AND ReportCode <= CAST(@p0 AS float) " +
           "and ReportItemDocuments.isdeleted = 0 and ReportItemCommentID is null";
         // ReportCode goes in as a parameter and is cast to float in SQL. The comparison is
         // therefore numeric, so report "10" counts as later than "9".

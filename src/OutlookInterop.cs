@@ -270,23 +270,23 @@ public class OutlookCOM
             #region "Cleanup"
             // The objects are released from the message back to the application; objects fetched
             // inline, such as Recipients, Attachments and Items, are not released here.
-            if (objOutlookMsg != null)
+            if (objOutlookMsg != null && Marshal.IsComObject(objOutlookMsg))
             {
                 Marshal.ReleaseComObject(objOutlookMsg);
             }
-            if (outbox != null)
+            if (outbox != null && Marshal.IsComObject(outbox))
             {
                 Marshal.ReleaseComObject(outbox);
             }
-            if (ns != null)
+            if (ns != null && Marshal.IsComObject(ns))
             {
                 Marshal.ReleaseComObject(ns);
             }
-            if (oApp != null)
+            if (oApp != null && Marshal.IsComObject(oApp))
             {
                 Marshal.ReleaseComObject(oApp);
             }
-            if (outlookRecipientInterOp != null)
+            if (outlookRecipientInterOp != null && Marshal.IsComObject(outlookRecipientInterOp))
             {
                 Marshal.ReleaseComObject(outlookRecipientInterOp);
             }
