@@ -41,7 +41,7 @@ namespace Gartetix.GartetixX.Printing
         /// </summary>
         public static Status_PrintEngine EngageGartetixXPrintEngine_Agenda(CurrentUserEnvironment aEnvironment, LicenceCoreData aLicence, int aAgendaId, InvitationType aInvitationType, PrintType aPrintType, string aTargetFolder, string aFileName, Entities aContext, bool aForEmail, ReportCollection aReportCollection)
         {
-            Agenda lAgenda = aContext.Set<Agenda>().Include(s => s.ReportCollection).FirstOrDefault(s => s.AgendaID == aAgendaId);
+            Agenda lAgenda = aContext.Agendas.Include(s => s.ReportCollection).FirstOrDefault(s => s.AgendaID == aAgendaId);
             if (lAgenda == null)
                 return Status_PrintEngine.NothingToPrint;
 

@@ -28,6 +28,7 @@ namespace Gartetix.GartetixX.Data
         public DbSet<TextBlockTemplate> TextBlockTemplates { get; set; }
         public DbSet<ParticipantMailingItem> ParticipantMailingItems { get; set; }
         public DbSet<AgendaProjectData> AgendaProjectDatas { get; set; }
+        public DbSet<Agenda> Agendas { get; set; }
         public DbSet<WorkLog> WorkLogs { get; set; }
         public DbSet<PrintDocument> PrintDocuments { get; set; }
 
