@@ -106,8 +106,8 @@ namespace Gartetix.GartetixX.EmailX.Tests
                 AttachmentType[] lExpected = { AttachmentType.PrintedInPDF, AttachmentType.Email, AttachmentType.Activated };
                 Assert.Equal(lExpected, lModel.EmailAttachmentModelList.Select(s => s.ReportItemDocument.AttachmentType).ToArray());
                 Assert.Equal(new[] { 1, 2, 3 }.Zip(lExpected, Tuple.Create), lSetting.EMailAttachmentTypeList);
-                // The work log has an entry per Document, Attachment or Image choice; these choices are none of them.
-                Assert.Equal(0, lContext.WorkLogs.Count());
+                Assert.Equal(new[] { "Documents attached by ID: 1", "Documents attached by ID: 2", "Documents attached by ID: 3" },
+                    lContext.WorkLogs.OrderBy(s => s.WorkLogID).Select(s => s.Text).ToArray());
             }
         }
 

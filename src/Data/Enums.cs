@@ -52,14 +52,17 @@ namespace Gartetix.GartetixX.Data
         All = 2
     }
 
+    /// <summary>
+    /// The mail choice of a document is stored under its second name and logged under its first.
+    /// </summary>
     public enum AttachmentType
     {
         Document = 0,
         Attachment = 1,
         Image = 2,
-        PrintedInPDF = 3,
-        Email = 4,
-        Activated = 5
+        PrintedInPDF = Document,
+        Email = Attachment,
+        Activated = Image
     }
 
     public enum EmailType
