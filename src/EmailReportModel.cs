@@ -198,9 +198,9 @@ namespace Gartetix.GartetixX.EmailX
 
         foreach (int rootId in lRootIds)
         {
-          // Ordering by report code makes the last element the newest state of the thread. If that
-          // state is marked NotPrintWholeItem, the documents of the whole thread are dropped.
-          var lReportItems = aContext.ReportItems.Where(s => (s.RootID == rootId || s.ReportItemID == rootId)).OrderBy(s => s.Report.ReportCode).ToList();
+          // Ordering by report code as a number makes the last element the newest state of the thread.
+          // If that state is marked NotPrintWholeItem, the documents of the whole thread are dropped.
+          var lReportItems = aContext.ReportItems.Include(s => s.Report).Where(s => (s.RootID == rootId || s.ReportItemID == rootId)).ToList().OrderBy(s => PrintingStaticMethods.ReportCodeAsNumber(s.Report.ReportCode)).ToList();
           //Last item is not to be printed
           if (lReportItems.Any() && lReportItems.Last().NotPrintWholeItem)
           {
@@ -241,17 +241,20 @@ namespace Gartetix.GartetixX.EmailX
       {
         ReportItemDocumentsList = new List<ReportItemDocument>();
         var searchvalues = aContext.SearchValues.Where(sv => sv.Guid == lSessionId).Select(sv => sv.IntValue);
-        // Here ReportCode is compared as a string in the query, not cast to float as in the branch
-        // above.
-        foreach (int lRootId in aContext.ReportItems.Where(s => s.IsRoot && s.Report.ReportCode.CompareTo(lReport.ReportCode) <= 0).Select(s => s.ReportItemID).ToList())
+        // Report codes are compared as numbers, as in the branch above, so report "10" counts as
+        // later than "9": these are the collection's reports up to this one.
+        List<int> lReportIdsUpToThis = aContext.Reports.Where(s => s.ReportCollectionID == lReport.ReportCollectionID).Select(s => new { s.ReportID, s.ReportCode }).ToList()
+                                               .Where(s => PrintingStaticMethods.ReportCodeAsNumber(s.ReportCode) <= PrintingStaticMethods.ReportCodeAsNumber(lReport.ReportCode)).Select(s => s.ReportID).ToList();
+        foreach (int lRootId in aContext.ReportItems.Where(s => s.IsRoot && lReportIdsUpToThis.Contains(s.ReportID)).Select(s => s.ReportItemID).ToList())
         {
           // Only items of this collection that belong to a thread touched by this report (found
           // through the session's search values) and that have documents are loaded, without
-          // tracking, together with their documents.
-          List<ReportItem> lReportItems = aContext.ReportItems.AsNoTracking().Include(s => s.ReportItemDocuments).Where
+          // tracking, together with their documents, and ordered by their report, oldest first.
+          List<ReportItem> lReportItems = aContext.ReportItems.AsNoTracking().Include(s => s.ReportItemDocuments).Include(s => s.Report).Where
             (s => (searchvalues.Contains(s.ReportItemID) || (s.RootID != null && searchvalues.Contains(s.RootID.Value))) &&
                   (s.RootID == lRootId || s.ReportItemID == lRootId) && s.Report.ReportCollectionID == lReport.ReportCollectionID &&
-                  s.Report.ReportCode.CompareTo(lReport.ReportCode) <= 0 && s.ReportItemDocuments.Any()).ToList();
+                  lReportIdsUpToThis.Contains(s.ReportID) && s.ReportItemDocuments.Any()).ToList()
+                  .OrderBy(s => PrintingStaticMethods.ReportCodeAsNumber(s.Report.ReportCode)).ToList();
           //Last item is not to be printed or no document is printable
           if (lReportItems.Any() && lReportItems.Last().NotPrintWholeItem)
           {
@@ -287,11 +290,11 @@ namespace Gartetix.GartetixX.EmailX
             }
           }
         }
-        // The session rows written for this constructor are removed only in this branch.
-        SearchValue.DeleteData(lSessionId, aContext.Database.Connection);
-        SearchValue.DeleteData(lSessionIDForHistory, aContext.Database.Connection);
-        SearchValue.DeleteData(lSessionIDForChanges, aContext.Database.Connection);
       }
+      // The session rows written for this constructor are removed whichever range was chosen.
+      SearchValue.DeleteData(lSessionId, aContext.Database.Connection);
+      SearchValue.DeleteData(lSessionIDForHistory, aContext.Database.Connection);
+      SearchValue.DeleteData(lSessionIDForChanges, aContext.Database.Connection);
 
 
 

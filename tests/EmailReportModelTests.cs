@@ -62,12 +62,14 @@ namespace Gartetix.GartetixX.EmailX.Tests
         [Fact]
         public void OnlyReportsAndExchangeTakesTheCollectionsDocumentsUpToThisReport()
         {
-            // 11 (report 9) comes before report 12 as a number; 41 (report 13) after it. Thread 21 ends in a
-            // state not to be printed (item 51); item 31 lists 22 as a historic state; item 23 has no changes.
+            // 11 (report 9) comes before report 12 as a number; 41 (report 13) after it. Threads 21 and 12 end in a
+            // state not to be printed (item 51; item 24 in report 10, after report 9 as a number); item 31 lists 22
+            // as a historic state; item 23 has no changes.
             using (Entities lContext = TestDatabase.Create(TestDatabase.Collection(PrintAttachmentRangeForPrint.OnlyReportsAndExchange) + @"
                 INSERT INTO ReportItems VALUES (11, 1, 1, NULL, 0, 1, NULL), (41, 4, 1, NULL, 0, 1, NULL), (21, 2, 1, NULL, 0, 1, NULL),
-                    (51, 5, 0, 21, 1, 1, NULL), (22, 2, 1, NULL, 0, 1, NULL), (31, 3, 1, NULL, 0, 1, '22'), (23, 2, 1, NULL, 0, 0, NULL);" +
-                TestDatabase.Documents(11, 11, 41, 41, 21, 21, 22, 22, 31, 31, 23, 23)))
+                    (51, 5, 0, 21, 1, 1, NULL), (22, 2, 1, NULL, 0, 1, NULL), (31, 3, 1, NULL, 0, 1, '22'), (23, 2, 1, NULL, 0, 0, NULL),
+                    (12, 1, 1, NULL, 0, 1, NULL), (24, 2, 0, 12, 1, 1, NULL);" +
+                TestDatabase.Documents(11, 11, 41, 41, 21, 21, 22, 22, 31, 31, 23, 23, 12, 12)))
             {
                 Assert.Equal(new[] { 11, 31 }, DocumentIds(ModelOfReport12(lContext)));
             }
@@ -78,13 +80,15 @@ namespace Gartetix.GartetixX.EmailX.Tests
         {
             // Thread 21: item 31 has no changes and lists 26 as historic, so item 21 is the newest to print;
             // item 41 is in a later report. Thread 22 is not touched by report 12. Thread 23 ends in a state
-            // not to be printed.
+            // not to be printed (item 19, newer than its root though its id and its report's id are lower).
+            // Thread 11 starts in report 9, before report 12 as a number.
             using (Entities lContext = TestDatabase.Create(TestDatabase.Collection(PrintAttachmentRangeForPrint.All) + @"
                 INSERT INTO ReportItems VALUES (21, 2, 1, NULL, 0, 1, NULL), (26, 5, 0, 21, 0, 1, NULL), (31, 3, 0, 21, 0, 0, '26'),
-                    (41, 4, 0, 21, 0, 1, NULL), (22, 2, 1, NULL, 0, 1, NULL), (23, 2, 1, NULL, 0, 1, NULL), (32, 3, 0, 23, 1, 1, NULL);" +
-                TestDatabase.Documents(21, 21, 26, 26, 31, 31, 41, 41, 22, 22, 23, 23, 32, 32)))
+                    (41, 4, 0, 21, 0, 1, NULL), (22, 2, 1, NULL, 0, 1, NULL), (23, 5, 1, NULL, 0, 1, NULL), (19, 3, 0, 23, 1, 1, NULL),
+                    (11, 1, 1, NULL, 0, 1, NULL), (33, 3, 0, 11, 0, 1, NULL);" +
+                TestDatabase.Documents(21, 21, 26, 26, 31, 31, 41, 41, 22, 22, 23, 23, 19, 19, 11, 11)))
             {
-                Assert.Equal(new[] { 21 }, DocumentIds(ModelOfReport12(lContext)));
+                Assert.Equal(new[] { 11, 21 }, DocumentIds(ModelOfReport12(lContext)));
                 Assert.Equal(0, lContext.SearchValues.Count());
             }
         }

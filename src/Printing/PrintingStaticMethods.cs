@@ -83,7 +83,7 @@ namespace Gartetix.GartetixX.Printing
         /// <summary>
         /// A report code as a number, as SQL's CAST(code AS float) reads it: text that is no number counts as 0.
         /// </summary>
-        private static double ReportCodeAsNumber(string aReportCode)
+        internal static double ReportCodeAsNumber(string aReportCode)
         {
             double lNumber;
             return double.TryParse(aReportCode, NumberStyles.Float, CultureInfo.InvariantCulture, out lNumber) ? lNumber : 0;
