@@ -63,14 +63,18 @@ namespace Gartetix.GartetixX.EmailX
                 msg.AddAttachment(item);
               }
 
-              // With aSendDirectly false, the message is built but never shown or sent, and the
-              // method returns false.
+              // With aSendDirectly false, the message is saved unsent in the store, where the user
+              // can check and send it.
               if (aSendDirectly)
               {
                 if (msg.Send())
                 {
                   messageWasSended = true;
                 }
+              }
+              else
+              {
+                messageWasSended = msg.Save();
               }
             }
           }

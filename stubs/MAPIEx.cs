@@ -1,6 +1,7 @@
 // Stand-in for MAPIEx (a MAPI wrapper around the mail client, a host program that these machines
 // lack). It has the members that MAPI.cs calls; a message keeps what it is given and, once sent,
-// stands in NetMAPI.SentMessages, so that a caller can read it back.
+// stands in NetMAPI.SentMessages (once saved unsent, in NetMAPI.SavedMessages), so that a caller
+// can read it back.
 using System;
 using System.Collections.Generic;
 
@@ -9,6 +10,7 @@ namespace MAPIEx
     public class NetMAPI
     {
         public static readonly List<MAPIMessage> SentMessages = new List<MAPIMessage>();
+        public static readonly List<MAPIMessage> SavedMessages = new List<MAPIMessage>();
 
         public static bool Init() { return true; }
         public static void Term() { }
@@ -43,6 +45,15 @@ namespace MAPIEx
             lock (NetMAPI.SentMessages)
             {
                 NetMAPI.SentMessages.Add(this);
+            }
+            return true;
+        }
+
+        public bool Save()
+        {
+            lock (NetMAPI.SavedMessages)
+            {
+                NetMAPI.SavedMessages.Add(this);
             }
             return true;
         }

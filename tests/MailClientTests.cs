@@ -146,13 +146,14 @@ namespace Gartetix.GartetixX.EmailX.Tests
         }
 
         [Fact]
-        public void MapiSendsOnlyWhenToldToSendDirectly()
+        public void MapiSendsWhenToldToSendDirectlyAndElseSavesTheMessage()
         {
             EmailReportModel lModel = Model();
             int lSentBefore = MAPIEx.NetMAPI.SentMessages.Count;
 
-            Assert.False(MAPI.SendMail(lModel, Pdf, _recipients, new List<string> { File("stored.pdf") }, false));
+            Assert.True(MAPI.SendMail(lModel, Pdf, _recipients, new List<string> { File("stored.pdf") }, false));
             Assert.Equal(lSentBefore, MAPIEx.NetMAPI.SentMessages.Count);
+            Assert.Equal("Minutes", MAPIEx.NetMAPI.SavedMessages.Last().Subject);
 
             Assert.True(MAPI.SendMail(lModel, Pdf, _recipients, new List<string> { File("stored.pdf") }, true));
             MAPIEx.MAPIMessage lSent = MAPIEx.NetMAPI.SentMessages.Last();
