@@ -219,18 +219,13 @@ namespace Gartetix.GartetixX.EmailX
                     path1 += ".pdf";
                 if (Path.GetExtension(path2) != ".pdf")
                     path2 += ".pdf";
-                if (File.Exists(path2))
-                    File.Delete(path2);
-                File.Copy(path1, path2);
-                // Replace swaps every ".pdf" in the whole path, including directory names, not
-                // only the extension.
-                string str1 = path1.Replace(".pdf", ".xml");
+                // Copying over the old file keeps it when the copy fails.
+                File.Copy(path1, path2, true);
+                string str1 = Path.ChangeExtension(path1, ".xml");
                 if (!File.Exists(str1))
                     return;
-                string str2 = path2.Replace(".pdf", ".xml");
-                if (File.Exists(str2))
-                    File.Delete(str2);
-                File.Copy(str1, str2);
+                string str2 = Path.ChangeExtension(path2, ".xml");
+                File.Copy(str1, str2, true);
             }
             catch (Exception ex)
             {
@@ -271,9 +266,10 @@ namespace Gartetix.GartetixX.EmailX
                         // name overwrite each other, because FileMode.Create truncates an existing
                         // file.
                         string path = Path.Combine(aTempFolder, ((DocumentBase)current.ReportItemDocument).DocumentNameWithExtension);
-                        FileStream fileStream = new FileStream(path, FileMode.Create);
-                        memoryStream.WriteTo((Stream)fileStream);
-                        fileStream.Close();
+                        using (FileStream fileStream = new FileStream(path, FileMode.Create))
+                        {
+                            memoryStream.WriteTo((Stream)fileStream);
+                        }
                         stringList.Add(path);
                     }
                     catch (Exception ex)

@@ -107,7 +107,7 @@ namespace Gartetix.GartetixX.EmailX
                         // The print PDF and its .xml are always added. Paths that do not exist are
                         // skipped by the File.Exists check below.
                         lAttachmentPathList.Add(aPdfPrintPath);
-                        string lXMLPathPDFPrint = aPdfPrintPath.Replace(".pdf", ".xml");
+                        string lXMLPathPDFPrint = Path.ChangeExtension(aPdfPrintPath, ".xml");
                         lAttachmentPathList.Add(lXMLPathPDFPrint);
 
                         lAttachmentPathList.RemoveAll(s => string.IsNullOrWhiteSpace(s));

@@ -23,13 +23,13 @@ namespace Gartetix.GartetixX.EmailX
       GroupwareTypeLibrary.Message gwMessage = null;
       try
       {
-        resultCode = GroupwiseErrorCodes.ConnectionOpened;
         GroupwareTypeLibrary.ApplicationClass myApplication = new GroupwareTypeLibrary.ApplicationClass();
+        resultCode = GroupwiseErrorCodes.ConnectionOpened;
         ErrorLogger.StaticLogger.Log(ErrorLogLevel.Info, "Groupwise COM Interface", "Connection established");
-        resultCode = GroupwiseErrorCodes.LoginEstablished;
         // The user name comes from the current user's settings and the password is left empty;
         // egwAllowPasswordPrompt lets the client ask for it when it is needed.
         mySifAcc = myApplication.Login(SettingsManager.GetPropertyFromJsonText<string>(RightsManager.CurrentUserSettings, "GWusr"), null, "", GroupwareTypeLibrary.LoginConstants.egwAllowPasswordPrompt, null);
+        resultCode = GroupwiseErrorCodes.LoginEstablished;
         ErrorLogger.StaticLogger.Log(ErrorLogLevel.Info, "Groupwise COM Interface", "Login successful");
         resultCode = GroupwiseErrorCodes.GettingMessages;
         myGWMessages = mySifAcc.WorkFolder.Messages;
@@ -100,9 +100,8 @@ namespace Gartetix.GartetixX.EmailX
         List<string> pdfAttachPathsList = aEmailReportModel.EmailAttachmentModelList.Where(eam => eam.WillBeSended && eam.isExisting && !eam.ReportItemDocument.StoredInDatabase).Select(eam => eam.ReportItemDocument.DocumentFullPath).ToList();
         pdfAttachPathsList.Add(aPDFpath);
 
-        // Replace changes every ".pdf" in the path, including any found in a folder name. For
-        // example, C:\r\a.pdf gives C:\r\a.xml.
-        string xmlPath = aPDFpath.Replace(".pdf", ".xml");
+        // Only the extension changes: C:\r\a.pdf gives C:\r\a.xml.
+        string xmlPath = Path.ChangeExtension(aPDFpath, ".xml");
         if (File.Exists(xmlPath))
           pdfAttachPathsList.Add(xmlPath);
         pdfAttachPathsList.AddRange(aStoredInDBAttachmentPathList);

@@ -146,7 +146,7 @@ namespace Gartetix.GartetixX.EmailX
         List<string> pdfAttachPathsList = aEmailReportModel.EmailAttachmentModelList.Where(eam => eam.WillBeSended && eam.isExisting && !eam.ReportItemDocument.StoredInDatabase).Select(eam => eam.ReportItemDocument.DocumentFullPath).ToList();
         pdfAttachPathsList.Add(aPDFpath);
 
-        string xmlPath = aPDFpath.Replace(".pdf", ".xml");
+        string xmlPath = Path.ChangeExtension(aPDFpath, ".xml");
         if (File.Exists(xmlPath))
           pdfAttachPathsList.Add(xmlPath);
         pdfAttachPathsList.AddRange(aStoredInDBAttachmentPathList);
@@ -181,9 +181,9 @@ namespace Gartetix.GartetixX.EmailX
       }
       catch (Exception ex)
       {
-        // Only COM exceptions are logged; other exceptions return false, or true after the memo
-        // exists, without being logged.
-        if (ex.GetType() == typeof(COMException))
+        // Only COM exceptions, also as InvokeMember wraps them, are logged; other exceptions return
+        // false, or true after the memo exists, without being logged.
+        if (ex is COMException || ex.InnerException is COMException)
         {
           ErrorLogger.StaticLogger.Log(ErrorLogLevel.ERROR, "LotusNotesCOM.SendMail: COM-Connection was terminated", ex);
         }

@@ -113,8 +113,12 @@ public class OutlookCOM
             {
                 if (MyMailAddress != null)
                 {
-                    // Only the last recipient is kept in outlookRecipientInterOp, so the finally
-                    // block releases only that one.
+                    // Each recipient is released before the next is added; the finally block
+                    // releases the last one.
+                    if (outlookRecipientInterOp != null && Marshal.IsComObject(outlookRecipientInterOp))
+                    {
+                        Marshal.ReleaseComObject(outlookRecipientInterOp);
+                    }
                     outlookRecipientInterOp = objOutlookMsg.Recipients.Add(MyMailAddress.MailAddress);
 
                     if (MyMailAddress.SendingAs == EmailAddressingType.SendTo)
@@ -207,10 +211,9 @@ public class OutlookCOM
                                               Position: counter_attachment,
                                               DisplayName: attachmentname);
 
-                // The XML is expected next to the PDF with the same name; the Replace is
-                // case-sensitive, so "Report.PDF" finds no XML.
-                string xmlname = attachmentname.Replace(".pdf", ".xml");
-                string xmlfullname = fullname.Replace(".pdf", ".xml");
+                // The XML is expected next to the PDF with the same name.
+                string xmlname = Path.ChangeExtension(attachmentname, ".xml");
+                string xmlfullname = Path.ChangeExtension(fullname, ".xml");
                 if (File.Exists(xmlfullname))
                 {
                     // Example: with two earlier attachments the PDF takes position 3 and the XML
@@ -227,6 +230,8 @@ public class OutlookCOM
             catch (Exception except)
             {
                 ErrorLogger.StaticLogger.Log(ErrorLogLevel.Error, "EmailController.xMail_senden_Outlook", "Error: Attach PDF Protocoll", except);
+                // Without the report the mail is neither shown nor sent.
+                return false;
             }
             #endregion
 
@@ -334,9 +339,12 @@ public class OutlookCOM
                         // enumerated wins.
                         foreach (var item in subkeys)
                         {
-                            if (rk.OpenSubKey(item).GetValueNames().Contains("New Signature"))
+                            using (RegistryKey lSubKey = rk.OpenSubKey(item))
                             {
-                                thSignatureName = rk.OpenSubKey(item).GetValue("New Signature").ToString();
+                                if (lSubKey.GetValueNames().Contains("New Signature"))
+                                {
+                                    thSignatureName = lSubKey.GetValue("New Signature").ToString();
+                                }
                             }
                         }
                     }
@@ -350,6 +358,10 @@ public class OutlookCOM
         {
             ErrorLogger.StaticLogger.Log(ErrorLogLevel.Error, "GetOutlookDefaultSignatureFromRegistry", "failed to get DefaultSignature from Registry Version: " + EmailVersion + " | RegistryKey: " + rk?.Name, except);
             return string.Empty;
+        }
+        finally
+        {
+            rk?.Close();
         }
     }
 
@@ -374,9 +386,7 @@ public class OutlookCOM
                     // matches a file named ".txt".
                     if (file.Name.ToUpper() == SignatureName.ToUpper() + ".TXT")
                     {
-                        // The reader is never disposed, so the file handle stays open until
-                        // finalization.
-                        sigstring = new StreamReader(file.FullName, System.Text.Encoding.Default).ReadToEnd();
+                        sigstring = File.ReadAllText(file.FullName, System.Text.Encoding.Default);
 
                         if (!string.IsNullOrEmpty(sigstring))
                         {
@@ -398,7 +408,7 @@ public class OutlookCOM
                 {
                     if (file.Name.ToUpper() == SignatureName.ToUpper() + ".HTM")
                     {
-                        sigstring = new StreamReader(file.FullName, System.Text.Encoding.Default).ReadToEnd();
+                        sigstring = File.ReadAllText(file.FullName, System.Text.Encoding.Default);
 
                         if (!string.IsNullOrEmpty(sigstring))
                         {
@@ -421,7 +431,7 @@ public class OutlookCOM
                         // RTF byte content is kept unchanged.
                         var encode28591 = System.Text.Encoding.GetEncoding(28591);
 
-                       sigstring = new StreamReader(file.FullName, encode28591).ReadToEnd();
+                       sigstring = File.ReadAllText(file.FullName, encode28591);
 
                         if (!string.IsNullOrEmpty(sigstring))
                         {

@@ -140,9 +140,9 @@ namespace Gartetix.GartetixX.EmailX.Tests
             Assert.Equal(GroupwiseErrorCodes.Completed, GroupwiseCOM.SendMail(lModel, Pdf, _recipients, new List<string>(), true));
             Assert.True(new GroupwareTypeLibrary.ApplicationClass().Login("tester", null, "", GroupwareTypeLibrary.LoginConstants.egwAllowPasswordPrompt, null).WorkFolder.Messages.Last().Sent);
 
-            // Without a GroupWise user the login fails: that step is returned.
+            // Without a GroupWise user the login fails: the last step reached is returned.
             RightsManager.CurrentUserSettings = "{}";
-            Assert.Equal(GroupwiseErrorCodes.LoginEstablished, GroupwiseCOM.SendMail(lModel, Pdf, _recipients, new List<string>(), true));
+            Assert.Equal(GroupwiseErrorCodes.ConnectionOpened, GroupwiseCOM.SendMail(lModel, Pdf, _recipients, new List<string>(), true));
         }
 
         [Fact]
